@@ -149,8 +149,8 @@ public class Controller : MonoBehaviour {
                 movingDestination = originalButtonPos;
                 movingTransform = symbolTransform;
                 movingSymbolBack = true;
-                symbolTransform = null;
             }
+            symbolTransform = null;
         }
         // Clearing selection here means the next press must select a button again before anything
         // is grabbed.
