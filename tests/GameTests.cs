@@ -30,6 +30,16 @@ public class GameTests
     }
 
     /// <summary>
+    /// Opens the scene and, once the death second has run out, matches the pair left on screen.
+    /// </summary>
+    static void StartRound()
+    {
+        Scene.Build(false);
+        Scene.Wait(1);
+        Scene.Drag(420, 1320, 420, 600);
+    }
+
+    /// <summary>
     /// Drags the one top symbol that shares its sprite with an active bottom symbol onto its twin.
     /// </summary>
     static void DragMatch()
@@ -139,9 +149,7 @@ public class GameTests
     [Fact]
     public void MatchInPlayScoresAfterTheHideAndBuildsANewList()
     {
-        Scene.Build(false);
-        Scene.Wait(1);
-        Scene.Drag(420, 1320, 420, 600);
+        StartRound();
         DragMatch();
         Assert.True(GameManager.Instance.creatingList);
         Assert.Equal(2, References.topSymbolAnimators.Concat(References.bottomSymbolAnimators).Count(a => !a.GetBool("fastHide")));
@@ -158,9 +166,7 @@ public class GameTests
     [Fact]
     public void CountdownEndsTheRoundSavesANewBestAndPutsAHeldSymbolBack()
     {
-        Scene.Build(false);
-        Scene.Wait(1);
-        Scene.Drag(420, 1320, 420, 600);
+        StartRound();
         Scene.Wait(5);
         Assert.Equal(0.5f, References.timerForeground.fillAmount, 2);
         DragMatch();
@@ -230,9 +236,7 @@ public class GameTests
     [Fact]
     public void LivesAreKeptAcrossStartsAndRefilledByOutcome()
     {
-        Scene.Build(false);
-        Scene.Wait(1);
-        Scene.Drag(420, 1320, 420, 600);
+        StartRound();
         Scene.Call("OnDisable");
         Assert.Contains("lives=2", File.ReadAllText("playerprefs.txt"));
         Scene.Build(false);
@@ -294,9 +298,7 @@ public class GameTests
     [Fact]
     public void SymbolCountFollowsTheScoreWithOneSharedSpriteInEachList()
     {
-        Scene.Build(false);
-        Scene.Wait(1);
-        Scene.Drag(420, 1320, 420, 600);
+        StartRound();
         for (int score = 1; score <= 6; score++)
         {
             DragMatch();
