@@ -135,8 +135,7 @@ public class Controller : MonoBehaviour {
         {
             // The symbol follows the pointer by offset, not absolute position, so it does not jump
             // to centre under the finger.
-            Vector3 temp = inputPosition - _originalMousePos;
-            symbolTransform.transform.position = originalButtonPos + temp;
+            symbolTransform.position = originalButtonPos + (inputPosition - _originalMousePos);
         }
     }
 
