@@ -311,13 +311,13 @@ public class GameManager : MonoBehaviour {
         //INCREASE DIFFICULTY BY ENABLING ISOLATED SYMBOLS
         _halfDifference = Mathf.Abs(_symbolsEnabled - _numSymbols) / 2; //16-12 / 2 = 2
         _halfSymbols = _symbolsEnabled / 2;
-        int _midPoint = (_symbolsEnabled + _numSymbols) / 2;
+        int midPoint = (_symbolsEnabled + _numSymbols) / 2;
 
         if(_numSymbols < _symbolsEnabled) //REMOVAL
         {
             for (int x = _symbolsEnabled; x > _numSymbols; x--)
             {
-                if (x <= _midPoint)
+                if (x <= midPoint)
                 {
                     Debug.Log("Removing top array " + (x + _halfDifference - _halfSymbols-1));
                     ReferenceManager.Instance.topSymbolTransforms[x + _halfDifference - _halfSymbols-1].gameObject.SetActive(false);
@@ -337,8 +337,8 @@ public class GameManager : MonoBehaviour {
         {
             for (int x = _symbolsEnabled; x < _numSymbols; x++)
             {
-                Debug.Log("mid point = " + _midPoint);
-                if (x < _midPoint)
+                Debug.Log("mid point = " + midPoint);
+                if (x < midPoint)
                 {
                     Debug.Log("Adding top array " + (x-_halfSymbols));
                     ReferenceManager.Instance.topSymbolTransforms[x - _halfSymbols].gameObject.SetActive(true);
