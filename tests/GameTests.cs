@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Plays the example's own scene, one test a job, then the rules the jobs rest on.
+/// Plays the example's own scene: each thing the game does, then the rules those rest on.
 /// </summary>
 public class GameTests
 {
